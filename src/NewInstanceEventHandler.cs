@@ -1,0 +1,7 @@
+using System;
+
+namespace ObjectViews
+{
+    // should act like EventHandler Delegate
+    public delegate void NewInstanceEventHandler(object sender, InstanceEventArgs e);
+}
