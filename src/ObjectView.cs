@@ -10,7 +10,7 @@ namespace ObjectViews
     /// <summary>
     /// ObjectView gives a spreadsheet like (tabular) view on any collection of objects.
     /// </summary>
-    [Designer(typeof(ObjectViews.Design.ObjectViewDesigner))]
+    [Designer(typeof(ObjectViews.Design.ObjectViewDesigner)), TypeConverter(typeof(ObjectView.ObjectViewTypeConverter))]
     public class ObjectView : Component, ISupportInitialize, IBindingList, IList, ICollection, IEnumerable, ITypedList, ICloneable
     {
 
@@ -514,7 +514,7 @@ namespace ObjectViews
             if (newItem.GetType() != this.Type)
                 throw new ArgumentException(String.Format("Can't add value of type {0} to a list of type {1}.", newItem.GetType().FullName, this.Type.FullName));
 
-            ObjectViewRow row = new ObjectViewRow(this, newItem,true);
+            ObjectViewRow row = new ObjectViewRow(this, newItem, null, true);
             // The new row is appended at the end, even when the view is sorted.
             rows.Add(row);
             // No key is passed. List sources ignore it.
