@@ -147,13 +147,18 @@ namespace ObjectViews.Design
         /// <summary>
         /// Bindings are added on Load, once InitializeComponent has created the check boxes and the
         /// constructor has stored objectView. Each check box writes back to the matching ObjectView
-        /// property.
+        /// property, and the grid lists the view's columns. The check boxes bind through a
+        /// one-element array, because the view is itself a list and binding to it directly would
+        /// look the property up among its row columns.
         /// </summary>
         private void ObjectViewConfigurationDialog_Load(object sender, System.EventArgs e)
         {
-            allowNewCheckBox.DataBindings.Add("Checked", objectView, "AllowNew");
-            allowEditCheckBox.DataBindings.Add("Checked", objectView, "AllowEdit");
-            allowRemoveCheckBox.DataBindings.Add("Checked", objectView, "AllowRemove");
+            ObjectView[] view = new ObjectView[] { objectView };
+            allowNewCheckBox.DataBindings.Add("Checked", view, "AllowNew");
+            allowEditCheckBox.DataBindings.Add("Checked", view, "AllowEdit");
+            allowRemoveCheckBox.DataBindings.Add("Checked", view, "AllowRemove");
+            autoGenerateColumnsCheckBox.DataBindings.Add("Checked", view, "AutoGenerateColumns");
+            columnsGrid.DataSource = objectView.Columns;
         }
     }
 }
