@@ -235,30 +235,37 @@ namespace ObjectViews.Tests
         public void Dictionary_KeysRowsAndRenamesEntriesThroughTheKeyColumn()
         {
             Person ann = new Person("Ann", 30);
-            Hashtable table = new Hashtable { { "a", ann }, { "b", new Person("Bob", 40) } };
+            Hashtable table = new Hashtable { { 1, ann }, { 2, new Person("Bob", 40) } };
             ObjectView view = new ObjectView(typeof(Person)) { AutoGenerateColumns = true };
-            view.KeyType = typeof(string);
+            view.KeyType = typeof(int);
             view.DataSource = table;
 
-            Assert.True(view.Columns["String"].IsKey);
+            Assert.True(view.Columns["Int32"].IsKey);
             ObjectViewRow row = view.Cast<ObjectViewRow>().Single(r => r.InnerObject == ann);
-            Assert.Equal("a", row["String"]);
+            Assert.Equal(1, row["Int32"]);
 
+            // A grid edits the key cell through the descriptor with the typed text.
+            PropertyDescriptor key = view.GetItemProperties(null)["Int32"];
+            Assert.Equal(typeof(int), key.PropertyType);
             row.BeginEdit();
-            row["String"] = "c";
+            key.SetValue(row, "3");
             row.EndEdit();
-            Assert.Equal("c", row.InnerKey);
-            Assert.False(table.ContainsKey("a"));
-            Assert.Same(ann, table["c"]);
+            Assert.Equal(3, row.InnerKey);
+            Assert.False(table.ContainsKey(1));
+            Assert.Same(ann, table[3]);
 
             row.BeginEdit();
-            row["String"] = "b";
+            row["Int32"] = 2;
             Assert.Throws<InvalidOperationException>(() => row.EndEdit());
             row.CancelEdit();
-            Assert.Same(ann, table["c"]);
+            Assert.Same(ann, table[3]);
+
+            DataTable exported = view.CreateDataTable("t");
+            Assert.Equal(typeof(int), exported.Columns["Int32"].DataType);
+            Assert.Equal(2, exported.Rows.Count);
 
             view.Remove(row);
-            Assert.Equal(new object[] { "b" }, table.Keys.Cast<object>());
+            Assert.Equal(new object[] { 2 }, table.Keys.Cast<object>());
         }
 
         [Fact]
