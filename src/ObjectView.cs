@@ -515,10 +515,10 @@ namespace ObjectViews
                 throw new ArgumentException(String.Format("Can't add value of type {0} to a list of type {1}.", newItem.GetType().FullName, this.Type.FullName));
 
             ObjectViewRow row = new ObjectViewRow(this, newItem, null, true);
+            // No key is passed. List sources ignore it; a dictionary throws, before any row is added.
+            this.colStrategy.Add(newItem, null);
             // The new row is appended at the end, even when the view is sorted.
             rows.Add(row);
-            // No key is passed. List sources ignore it.
-            this.colStrategy.Add(newItem, null);
             OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, rows.Count - 1));
         }
 
@@ -620,10 +620,10 @@ namespace ObjectViews
                     newKey = Activator.CreateInstance(KeyType);
 
                 ObjectViewRow row = new ObjectViewRow(this, newInstance, newKey, true);
-                rows.Add(row);
-                // The row is added to the view before the instance and key go into the underlying
-                // collection.
+                // The instance and key go into the underlying collection before the row is added
+                // to the view, so a collection that refuses them leaves the view unchanged.
                 this.colStrategy.Add(newInstance, newKey);
+                rows.Add(row);
                 OnListChanged(new ListChangedEventArgs(ListChangedType.ItemAdded, rows.Count - 1));
                 return row;
             }

@@ -170,12 +170,17 @@ namespace ObjectViews.Tests
         }
 
         [Fact]
-        public void Add_HandlerSupplyingAnotherTypeThrows()
+        public void Add_FailingAddLeavesNoRow()
         {
             ObjectView view = Views.Of();
             view.RowAdding += (s, e) => e.Instance = new Order();
             Assert.Throws<ArgumentException>(() => view.AddNew());
             Assert.Empty(view);
+
+            ObjectView arrayView = Views.Of();
+            arrayView.DataSource = new Person[0];
+            Assert.Throws<NotSupportedException>(() => arrayView.AddNew());
+            Assert.Empty(arrayView);
         }
 
         [Fact]
@@ -269,7 +274,7 @@ namespace ObjectViews.Tests
         }
 
         [Fact]
-        public void Dictionary_AddNewWithValueTypeKey()
+        public void Dictionary_AddNewWithValueTypeKeyAndFailedAddsLeaveNoRow()
         {
             Hashtable table = new Hashtable();
             ObjectView view = new ObjectView(typeof(Person));
@@ -280,6 +285,9 @@ namespace ObjectViews.Tests
 
             Assert.Equal(0, row.InnerKey);
             Assert.Same(row.InnerObject, table[0]);
+            Assert.Throws<ArgumentException>(() => view.AddNew());
+            Assert.Throws<ArgumentNullException>(() => view.AddItem(new Person()));
+            Assert.Single(view);
         }
 
         [Fact]
