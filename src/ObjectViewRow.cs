@@ -187,12 +187,13 @@ namespace ObjectViews
                     if (!Uninitialized.Value.Equals(newValue.Value)) 
                     {
                         // Renaming a key rewrites the dictionary entry: an existing target key
-                        // throws before anything is removed, so the old entry survives.
+                        // other than the row's own throws before anything is removed, so the old
+                        // entry survives.
                         if (((ObjectViewColumn)newValue.Key).IsKey)
                         {
                             System.Collections.IDictionary d = this.objectView.DataSource as System.Collections.IDictionary;
 
-                            if (d.Contains(newValue.Value))
+                            if (!object.Equals(newValue.Value, innerKey) && d.Contains(newValue.Value))
                             {
                                 // The throw leaves isEdit set and the buffer intact, and columns
                                 // already applied earlier in this loop stay applied.

@@ -264,6 +264,10 @@ namespace ObjectViews.Tests
             Assert.Throws<InvalidOperationException>(() => row.EndEdit());
             row.CancelEdit();
             Assert.Same(ann, table[3]);
+            row.BeginEdit();
+            key.SetValue(row, "3");
+            row.EndEdit();
+            Assert.Same(ann, table[3]);
 
             DataTable exported = view.CreateDataTable("t");
             Assert.Equal(typeof(int), exported.Columns["Int32"].DataType);
