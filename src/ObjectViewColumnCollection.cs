@@ -161,6 +161,7 @@ namespace ObjectViews
         public void Insert(int index, ObjectViewColumn column)
         {
             innerList.Insert(index, column);
+            column.SetObjectView(objectView);
             OnColumnInserted(column, index);
         }
 

@@ -57,6 +57,9 @@ namespace ObjectViews.Tests
             Assert.True(view.Columns["this"].IsReadOnly);
             Assert.True(view.Columns["Missing"].IsReadOnly);
             Assert.False(view.Columns["Customer.City"].IsReadOnly);
+
+            view.Columns.Insert(0, new ObjectViewColumn("Age"));
+            Assert.Equal(30, view[0][0]);
         }
 
         [Fact]
