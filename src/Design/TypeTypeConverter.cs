@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.Globalization;
 using System.Windows.Forms.Design;
 
@@ -50,9 +51,17 @@ namespace ObjectViews.Design
                     return null;
                 }
 
-                // Without a throw flag, Type.GetType returns null for an unknown name. A name
-                // without an assembly is looked up only in the calling assembly and mscorlib.
-                return Type.GetType(typeName);
+                // The designer's type resolution service, where there is one, knows the project's
+                // own assemblies; otherwise Type.GetType looks in this library and mscorlib. A name
+                // neither finds is looked up in each loaded assembly. An unknown name gives null.
+                ITypeResolutionService resolver = context == null ? null : (ITypeResolutionService) context.GetService(typeof(ITypeResolutionService));
+                Type type = resolver != null ? resolver.GetType(typeName) : Type.GetType(typeName);
+                foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if (type == null)
+                        type = assembly.GetType(typeName);
+                }
+                return type;
             }
 
             return null;

@@ -22,6 +22,7 @@ namespace ObjectViews.Tests
 
             Assert.True(converter.CanConvertFrom(typeof(string)));
             Assert.Equal(typeof(string), converter.ConvertFrom("System.String"));
+            Assert.Equal(typeof(Person), converter.ConvertFrom("ObjectViews.Tests.Person"));
             Assert.Null(converter.ConvertFrom(null));
             Assert.Null(converter.ConvertFrom(""));
             Assert.Null(converter.ConvertFrom("No.Such.Type"));
