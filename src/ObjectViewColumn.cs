@@ -46,7 +46,7 @@ namespace ObjectViews
                     }
                     // Alias falls back to the property name, so an unset alias is written out as
                     // the property name.
-                    object[] initializer = new object[]{column.PropertyName, column.Alias, column.IsReadOnly};
+                    object[] initializer = new object[]{column.PropertyName, column.Alias, column.isReadOnly};
                     // true marks the description as complete, so no further property assignments
                     // are emitted for the column.
                     return new InstanceDescriptor(ctor, initializer, true);

@@ -15,7 +15,7 @@ namespace ObjectViews
         /// dotted identifier, giving "Customer.City" with alias "Town". A word after the field is
         /// taken as the alias with or without "as", in any case.
         /// </summary>
-        private static readonly Regex fieldRegex = new Regex(@"(?<field>(\w+[.]?)+(\w+)?)(\sas)?(\s(?<alias>\w+))?,?", RegexOptions.IgnoreCase|RegexOptions.Compiled);
+        private static readonly Regex fieldRegex = new Regex(@"(?<field>(\w+[.]?)+(\w+)?)(\sas\b)?(\s(?<alias>\w+))?,?", RegexOptions.IgnoreCase|RegexOptions.Compiled);
 
         /// <summary>
         /// Raised for Add, Remove and Refresh (clear). Replacing through the indexer raises

@@ -54,11 +54,12 @@ namespace ObjectViews
             else if (yValue is IComparable)
             {
                 cValue = yValue as IComparable;
+                // y is compared to x here, so each result is negated once more.
                 if (sortDirection == ListSortDirection.Descending)
                 {
-                    return -cValue.CompareTo(xValue);
+                    return cValue.CompareTo(xValue);
                 }
-                return cValue.CompareTo(xValue);
+                return -cValue.CompareTo(xValue);
             }
             else
             {
