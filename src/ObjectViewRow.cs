@@ -112,9 +112,11 @@ namespace ObjectViews
 
                 ObjectView childObjectView = new ChildObjectView(childObjectViewTemplate);
 
-                // A property value that is not an IList becomes a null data source rather than an
-                // error.
-                childObjectView.DataSource = pi.GetValue(InnerObject,null) as System.Collections.IList;
+                // A property value that is not an IList leaves the data source null, an empty view,
+                // rather than an error.
+                System.Collections.IList list = pi.GetValue(InnerObject,null) as System.Collections.IList;
+                if (list != null)
+                    childObjectView.DataSource = list;
             
                 subListCache[childObjectViewTemplate.Key] = childObjectView;
             }

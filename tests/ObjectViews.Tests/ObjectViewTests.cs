@@ -359,7 +359,7 @@ namespace ObjectViews.Tests
             Person ann = new Person("Ann", 30);
             ann.Orders.Add(new Order(1));
             ann.Orders.Add(new Order(2));
-            ObjectView view = Views.Of(ann);
+            ObjectView view = Views.Of(ann, new Person("Bob", 40) { Orders = null });
 
             ObjectView child = view.CreateChildObjectView("Orders", typeof(Order));
 
@@ -369,6 +369,7 @@ namespace ObjectViews.Tests
             Assert.Same(ordersOfAnn, orders.GetValue(view[0]));
             Assert.Equal(2, ordersOfAnn.Count);
             Assert.Equal(2, ordersOfAnn[1]["Id"]);
+            Assert.Empty((ObjectView)orders.GetValue(view[1]));
             Assert.Equal(new[] { "Id" }, view.GetItemProperties(new[] { orders }).Cast<PropertyDescriptor>().Select(p => p.Name));
             Assert.Equal("Orders", view.GetListName(new[] { orders }));
             Assert.Equal("Person", view.GetListName(null));

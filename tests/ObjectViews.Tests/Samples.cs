@@ -22,7 +22,7 @@ namespace ObjectViews.Tests
         public string Name { get; set; }
         public int Age { get; set; }
         public Customer Customer { get; set; }
-        public ArrayList Orders { get; } = new ArrayList();
+        public ArrayList Orders { get; set; } = new ArrayList();
     }
 
     internal static class Views
