@@ -292,7 +292,7 @@ namespace ObjectViews
 
         public int Find(string propertyAlias, object value)
         {
-            PropertyDescriptor prop = GetPropertDescriptorFromAlias(propertyAlias);
+            PropertyDescriptor prop = GetPropertyDescriptorFromAlias(propertyAlias);
             return Find(prop, value);
         }
 
@@ -394,7 +394,7 @@ namespace ObjectViews
             return view;
         }
 
-        private PropertyDescriptor GetPropertDescriptorFromAlias(string propertyAlias)
+        private PropertyDescriptor GetPropertyDescriptorFromAlias(string propertyAlias)
         {
             // The lookup is by column alias, because column descriptors are named after their
             // alias.
@@ -672,7 +672,7 @@ namespace ObjectViews
 
         public void ApplySort(string propertyAlias, ListSortDirection direction)
         {
-            PropertyDescriptor prop = this.GetPropertDescriptorFromAlias(propertyAlias);
+            PropertyDescriptor prop = this.GetPropertyDescriptorFromAlias(propertyAlias);
             ApplySort(prop, direction);
         }
 

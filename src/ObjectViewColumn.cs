@@ -269,14 +269,14 @@ namespace ObjectViews
                     string[] props = propertyName.Split(new char[]{'.'});
                     propertyInfoPath = new PropertyInfo[props.Length];
                     Type innerType = objectView.Type;
-                    PropertyInfo methodTypeInfo = null; // can't be used if we didn't find anything
+                    PropertyInfo propertyInfo = null; // can't be used if we didn't find anything
                     for (int x = 0; x < props.Length; x++)
                     {
-                        methodTypeInfo = innerType.GetProperty(props[x]);
-                        if (methodTypeInfo != null)
+                        propertyInfo = innerType.GetProperty(props[x]);
+                        if (propertyInfo != null)
                         {
-                            propertyInfoPath[x] = methodTypeInfo;
-                            innerType = methodTypeInfo.PropertyType;
+                            propertyInfoPath[x] = propertyInfo;
+                            innerType = propertyInfo.PropertyType;
                         }
                         else
                         {
