@@ -597,17 +597,14 @@ namespace ObjectViews
             if (allowNew)
             {
 
-                object newInstance = null;
-                object newKey = null;
-                
                 // Handlers of RowAdding may supply the instance and key. Anything they leave null
                 // is created with the default constructor.
                 InstanceEventArgs args = new InstanceEventArgs(this.Type, this.KeyType);
 
                 OnRowAdding(args);
 
-                newInstance = args.Instance;
-                newKey = args.Key;
+                object newInstance = args.Instance;
+                object newKey = args.Key;
                 
                 // Requires Type to have a public parameterless constructor when no handler
                 // supplies an instance.
@@ -837,8 +834,7 @@ namespace ObjectViews
 
                     // Only the Type argument is serialized. The other settings are written by the
                     // designer as separate property assignments.
-                    InstanceDescriptor id = new InstanceDescriptor(info, new object[] { view.Type }, true);
-                    return id;
+                    return new InstanceDescriptor(info, new object[] { view.Type }, true);
                 }
 
                 return base.ConvertTo(context, culture, value, destinationType);

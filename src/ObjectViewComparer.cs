@@ -20,14 +20,12 @@ namespace ObjectViews
 
         public int Compare(object x, object y)
         {
-            object xValue = null;
-            object yValue = null;
             IComparable cValue = null;
 
             // Rows are compared through the property descriptor. Any other object is compared as
             // its own value.
-            xValue = (x is ObjectViewRow) ? propertyToCompare.GetValue(x as ObjectViewRow) : x;
-            yValue = (y is ObjectViewRow) ? propertyToCompare.GetValue(y as ObjectViewRow) : y;
+            object xValue = (x is ObjectViewRow) ? propertyToCompare.GetValue(x) : x;
+            object yValue = (y is ObjectViewRow) ? propertyToCompare.GetValue(y) : y;
 
             // Null and DBNull become empty strings, so they sort together with real empty strings.
             // Against a non-string comparable such as an int, CompareTo then throws
